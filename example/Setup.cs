@@ -13,6 +13,7 @@ namespace WincompCustomInstaller
 		public static int Main(string[] args)
 		{
 			IDictionary state = new Hashtable();
+			bool uninstall = Array.IndexOf(args, "/u") >= 0;
 			WincompCustomInstaller installer = null;
 			try
 			{
@@ -24,7 +25,7 @@ namespace WincompCustomInstaller
 					if (equals > 0)
 						installer.Context.Parameters[arg.Substring(1, equals - 1)] = arg.Substring(equals + 1);
 				}
-				if (Array.IndexOf(args, "/u") >= 0)
+				if (uninstall)
 					installer.Uninstall(state);
 				else
 					installer.Install(state);
@@ -33,7 +34,7 @@ namespace WincompCustomInstaller
 			catch (Exception e)
 			{
 				Console.Error.WriteLine(e.Message);
-				if (installer != null && Array.IndexOf(args, "/u") < 0)
+				if (installer != null && !uninstall)
 					installer.Rollback(state);
 				return 1;
 			}
