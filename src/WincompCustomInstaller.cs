@@ -127,9 +127,8 @@ namespace WincompCustomInstaller
                 else
                 {
                     //create an empty wincomp.ini
-                    StreamWriter writer = File.CreateText(dstIni);                    
                     // Disposing releases the handle at once and leaves a zero-length file.
-                    writer.Dispose();
+                    File.CreateText(dstIni).Dispose();
                 }
             }
         }
